@@ -37,6 +37,8 @@ namespace SolviNia.Controls
             newFrame.Navigated += (s, e) =>
             {
                 ((System.Windows.FrameworkElement)newFrame.Content).Margin = new System.Windows.Thickness(-18, 0, -18, 0);
+                // A frame does not pass its data context on to its page: bind the page to this control's.
+                ((System.Windows.FrameworkElement)newFrame.Content).SetBinding(DataContextProperty, new System.Windows.Data.Binding(nameof(DataContext)) { Source = this });
             };
 
             switch (index % 3)

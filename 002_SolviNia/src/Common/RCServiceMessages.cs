@@ -1,0 +1,9 @@
+namespace SolviNia.Common
+{
+    /// <summary>
+    /// Messages of the key service; DynaFlexModel imports it and uses none yet.
+    /// </summary>
+    public static class RCServiceMessages
+    {
+    }
+}
