@@ -16,8 +16,8 @@ namespace SolviNia.Tests
         {
             var done = new ConcurrentQueue<int>();
             var queue = new ActionQueue<int>();
-            queue.Queue(() => { Thread.Sleep(200); done.Enqueue(1); return 1; });
-            queue.Queue(() => { done.Enqueue(2); return 2; });
+            _ = queue.Queue(() => { Thread.Sleep(200); done.Enqueue(1); return 1; });
+            _ = queue.Queue(() => { done.Enqueue(2); return 2; });
             var last = queue.Queue(Task.FromResult(3));
 
             Assert.Equal(3, await last);
