@@ -104,7 +104,7 @@ namespace SolviNia.Device
         /// </summary>
         public RCMMSResponse GetKeysLoadedInfo(IDevice device)
         {
-            var reply = device.SendMessage(new MMSMessage(MMSMessage.Request, MMSCommand.GetLoadedKeys, new MMSPayload()).GetBytes());
+            var reply = device.SendMessage(Request(MMSCommand.GetLoadedKeys, new MMSPayload()));
             return new RCMMSResponse { Data = new RCMMSData { StringValue = reply.ConvertByteToHexString() } };
         }
 
@@ -204,13 +204,18 @@ namespace SolviNia.Device
 
         private MMSMessage SendFile(IDevice device, MMSCommand command, MMSPayload request, byte[] data, Action<int> progress)
         {
-            return MessageParser.GetMessage(device.SendFile(new MMSMessage(MMSMessage.Request, command, request).GetBytes(), data, progress));
+            return MessageParser.GetMessage(device.SendFile(Request(command, request), data, progress));
         }
         #endregion
 
         private MMSMessage Send(IDevice device, MMSCommand command, MMSPayload request)
         {
-            return MessageParser.GetMessage(device.SendMessage(new MMSMessage(MMSMessage.Request, command, request).GetBytes()));
+            return MessageParser.GetMessage(device.SendMessage(Request(command, request)));
+        }
+
+        private static byte[] Request(MMSCommand command, MMSPayload parameters)
+        {
+            return new MMSMessage(MMSMessage.Request, command, parameters).GetBytes();
         }
 
         /// <summary>
