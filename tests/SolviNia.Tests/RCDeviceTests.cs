@@ -85,6 +85,19 @@ namespace SolviNia.Tests
         }
 
         [Fact]
+        public async Task EMVFileOnAClosedReaderGivesItsReason()
+        {
+            var device = Open(1);
+            manager.CloseDevice(device);
+            RCDevice.RCResult result = null;
+
+            await manager.UpdateEMVFile(device, "Contactless", new byte[] { 1 }, r => result = r, p => { });
+
+            Assert.False(result.result);
+            Assert.Equal("Device is not open", result.error);
+        }
+
+        [Fact]
         public async Task FirmwareAndImageAreSent()
         {
             var device = Open(1);

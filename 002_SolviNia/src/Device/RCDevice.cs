@@ -83,11 +83,17 @@ namespace SolviNia.Device
             device.Reset();
         }
 
-        private RCDeviceDiscoverInfo GetDeviceInfo(IDevice device)
+        /// <summary>
+        /// The reader's information, or null when it refuses; refused then hears its reason.
+        /// </summary>
+        private RCDeviceDiscoverInfo GetDeviceInfo(IDevice device, Action<RCResult> refused = null)
         {
             var reply = Send(device, MMSCommand.GetDeviceInfo, new MMSPayload());
             if (reply.Type != MMSMessage.Response)
+            {
+                refused?.Invoke(ToResult(reply));
                 return null;
+            }
             var parameters = MessageParser.GetResponsePayload(reply.Payload);
             return new RCDeviceDiscoverInfo
             {
@@ -146,16 +152,20 @@ namespace SolviNia.Device
         #region Files
         /// <summary>
         /// Sends one EMV configuration file with a token that the key service makes for the reader
-        /// and the file (its bytes as Base64). A failed service call ends the task with its RSException.
+        /// and the file (its bytes as Base64). A reader that refuses ends with a false result and its
+        /// reason; a failed service call ends the task with its RSException.
         /// </summary>
         public Task UpdateEMVFile(IDevice device, string configId, byte[] data, Action<RCResult> result, Action<int> progress)
         {
             return Task.Run(() =>
             {
+                var info = GetDeviceInfo(device, result);
+                if (info == null)
+                    return;
                 var token = RCServiceClient.getEMVUpdateToken(new RSEMVTokenRequest
                 {
                     protocol = "MMS",
-                    deviceSN = GetDeviceInfo(device).SerialNumber,
+                    deviceSN = info.SerialNumber,
                     emvConfigData = Convert.ToBase64String(data)
                 });
                 var request = new MMSPayload { { MMSTag.ConfigId, Encoding.ASCII.GetBytes(configId) }, { MMSTag.Token, Util.StringToByteArray(token.token) } };

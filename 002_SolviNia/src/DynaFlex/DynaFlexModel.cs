@@ -345,11 +345,11 @@ namespace SolviNia.DynaFlex
                                 }
 
                             }
-                            catch (RSException ex)
+                            catch (Exception ex)
                             {
                                 await Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                                 {
-                                    ((ProgressModal)ProgressDialog).SetProgressResult("File update failed with message\r\n" + ex.ErrorMessage, false);
+                                    ((ProgressModal)ProgressDialog).SetProgressResult("File update failed with message\r\n" + (ex is RSException rs ? rs.ErrorMessage : ex.Message), false);
                                     ProgressDialog.CloseButtonText = "Close";
                                 })
                                 );
