@@ -17,13 +17,13 @@ namespace SolviNia.Tests
             var blank = Util.RSLoginCredential;
             Assert.Equal(new[] { "", "", "" }, new[] { blank.customerCode, blank.userName, blank.password });
 
-            Util.RSLoginCredential = new RSCredential { customerCode = "C100", userName = "operator@mail.example", password = "p:w/d" };
+            Util.RSLoginCredential = new RSCredential { customerCode = "C100", userName = "opérateur@mail.example", password = "p:w/dß" };
             Util.ShouldSaveLogin = true;
             Settings.Default.Reload();
 
             var saved = Util.RSLoginCredential;
             Assert.NotEqual("", Settings.Default.Credential);
-            Assert.Equal(new[] { "C100", "operator@mail.example", "p:w/d" }, new[] { saved.customerCode, saved.userName, saved.password });
+            Assert.Equal(new[] { "C100", "opérateur@mail.example", "p:w/dß" }, new[] { saved.customerCode, saved.userName, saved.password });
             Assert.True(Util.ShouldSaveLogin);
             Util.ShouldSaveLogin = false;
         }

@@ -47,8 +47,8 @@ namespace SolviNia.Common
             if (response.StatusCode == HttpStatusCode.OK && string.IsNullOrEmpty(response.ErrorMessage))
             {
                 
-                // If the body does not parse, the exception is caught, Keylist keeps its previous
-                // value and is still returned, and KeyUpdated is not raised.
+                // If the body does not parse, Keylist keeps its previous value, KeyUpdated is not
+                // raised, and RSException carries the parse error.
                 try
                 {
                     Keylist = Newtonsoft.Json.JsonConvert.DeserializeObject<RSKeyInfo>(response.Content);
@@ -59,7 +59,7 @@ namespace SolviNia.Common
                 }
                 catch (Exception ex)
                 {
-                    var msg = ex.Message;
+                    throw new RSException() { ErrorCode = response.StatusCode, ErrorMessage = ex.Message };
                 }
                 
                 return Keylist;

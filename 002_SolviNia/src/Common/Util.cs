@@ -58,9 +58,7 @@ namespace SolviNia.Common
         {
             // Get additional entropy by using the executing assembly’s full name.
             byte[] additionalEntropy = Encoding.ASCII.GetBytes(Assembly.GetExecutingAssembly().FullName);
-            // ASCII encoding turns any non-ASCII character into '?', so such characters do not
-            // survive a round trip through Protect and Unprotect.
-            byte[] stringOriginalByte = Encoding.ASCII.GetBytes(str);
+            byte[] stringOriginalByte = Encoding.UTF8.GetBytes(str);
             // Encrypt the data using additional entropy.
             string protectedString = Convert.ToBase64String(ProtectedData.Protect(stringOriginalByte,
                     additionalEntropy, DataProtectionScope.CurrentUser));
@@ -76,7 +74,7 @@ namespace SolviNia.Common
             // Get additional entropy by using the executing assembly's full name.
             byte[] additionalEntropy = Encoding.ASCII.GetBytes(Assembly.GetExecutingAssembly().FullName);
             // Decrypt the data using additional entropy.
-            string unProtectedString = Encoding.ASCII.GetString(ProtectedData.Unprotect(stringProtectedByte,
+            string unProtectedString = Encoding.UTF8.GetString(ProtectedData.Unprotect(stringProtectedByte,
                 additionalEntropy, DataProtectionScope.CurrentUser));
             return unProtectedString;
         }

@@ -192,6 +192,12 @@ namespace SolviNia.DynaFlex
                         var updateActiveSlotResult = _deviceManager.UpdateActiveImageSlot(_deviceList[_selectedDevice],ActiveImageSlotsIndex);
                         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) (async() =>
                             {
+                                if (!updateActiveSlotResult)
+                                {
+                                    ((ProgressModal)ProgressDialog).SetProgressResult("Default image change failed", false);
+                                    ProgressDialog.CloseButtonText = "Close";
+                                    return;
+                                }
                                 ProgressDialog.Hide();
 
                                 // Prompt the user to restart the device
@@ -302,7 +308,7 @@ namespace SolviNia.DynaFlex
                                 var response = RCServiceClient.covertFile(new RSXLConverter
                                 {
                                     fileBase64 = file64,
-                                    isLegacyExcel = Path.GetExtension(EMVFilePath) == ".xlsx" ? false : true,
+                                    isLegacyExcel = Path.GetExtension(EMVFilePath).ToLowerInvariant() == ".xlsx" ? false : true,
                                     protocol = "MMS"
                                 }     
                                 );
@@ -343,6 +349,8 @@ namespace SolviNia.DynaFlex
                                     })
                                     );
                                 }
+                                else
+                                    throw new Exception("The service returned no files");
 
                             }
                             catch (Exception ex)
@@ -680,6 +688,7 @@ namespace SolviNia.DynaFlex
                                 else 
                                 {
                                     LoadedKeyList = null;
+                                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => ProgressDialog.Hide()));
                                 }
                                 DeviceInfo = k;
                             }
@@ -698,8 +707,9 @@ namespace SolviNia.DynaFlex
                                 }
                             });
                         }
-                        catch (Exception) {
-                            ProgressDialog.Hide();
+                        catch (Exception ex) {
+                            ((ProgressModal)ProgressDialog).SetProgressResult("Connection failed with message\r\n" + ex.Message, false);
+                            ProgressDialog.CloseButtonText = "Close";
                         }
                         
 
@@ -719,6 +729,8 @@ namespace SolviNia.DynaFlex
                 if (_UpdateKeyCommand == null)
                     _UpdateKeyCommand = new RCCommandInterfaceImplementation(p =>
                     {
+                        ProgressDialog = new ProgressModal("Loading a key replaces the key in the selected slot. Keep the reader connected until the update ends.", ProgressModal.ProgressType.Alert);
+                        ProgressDialog.PrimaryButtonText = "Okay";
                         ProgressDialog.Title = "";
                         ProgressDialog.ShowAsync();
                     });

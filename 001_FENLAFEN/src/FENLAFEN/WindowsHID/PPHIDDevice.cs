@@ -167,14 +167,17 @@ namespace FENLAFEN.WindowsHID
                     {
                         if (PreparsedData != IntPtr.Zero)
                         {
-                            HidD_FreePreparsedData(ref PreparsedData);
+                            HidD_FreePreparsedData(PreparsedData);
                             PreparsedData = IntPtr.Zero;
                         }
                     }
                 }
                 else
                 {
-                    throw HIDDeviceException.GenerateWithWinError("GetPreparsedData failed");
+                    var exception = HIDDeviceException.GenerateWithWinError("GetPreparsedData failed");
+                    Win32Device.CloseHandle(m_hHandle);
+                    m_hHandle = IntPtr.Zero;
+                    throw exception;
                 }
             }
             else
