@@ -79,38 +79,33 @@ namespace SolviNia.Common
                     {
                         // When the body is not JSON, the status description is used, or the
                         // transport error when there is no description.
-                        var exce = new RSException() { ErrorCode = response.StatusCode, ErrorMessage = response.StatusDescription == null ? response.ErrorMessage: response.StatusDescription };
-                        throw exce;
+                        throw new RSException() { ErrorCode = response.StatusCode, ErrorMessage = response.StatusDescription == null ? response.ErrorMessage: response.StatusDescription };
                     }
 
                 }
                 else
                 {
-                    var exce = new RSException() { ErrorCode = response.StatusCode, ErrorMessage = response.StatusDescription == null ? response.ErrorMessage : response.StatusDescription };
-                    throw exce;
+                    throw new RSException() { ErrorCode = response.StatusCode, ErrorMessage = response.StatusDescription == null ? response.ErrorMessage : response.StatusDescription };
                 }
                 // With message "Bad key" and magTranID "X1", the text becomes "Bad key\r\nMessage
                 // ID: X1". An empty message falls back to the status description.
-                var ex = new RSException() { ErrorCode = response.StatusCode, ErrorMessage = string.IsNullOrEmpty(responseKeyInfo.message) ? response.StatusDescription : responseKeyInfo.message + "\r\nMessage ID: " + responseKeyInfo.magTranID };
-                throw ex;
+                throw new RSException() { ErrorCode = response.StatusCode, ErrorMessage = string.IsNullOrEmpty(responseKeyInfo.message) ? response.StatusDescription : responseKeyInfo.message + "\r\nMessage ID: " + responseKeyInfo.magTranID };
             }
         }
 
         public static RSKeyUpdateToken getKeyUpdateToken(RSKeyUpdateTokenRequest requestParam)
         {
-            var body = Newtonsoft.Json.JsonConvert.SerializeObject(requestParam);
             var request = new RestRequest("api/Key/token");
             if (ShouldUsePublic) CredentialToUse = PublicCredential;
             client.Authenticator = new HttpBasicAuthenticator(CredentialToUse.customerCode + "/" + CredentialToUse.userName, CredentialToUse.password ?? "");
             // AddJsonBody serializes requestParam itself for the request body.
             request.AddJsonBody(requestParam);
-            IRestResponse response = RestClientExtensions.Post(client, request);
+            IRestResponse response = client.Post(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 // Unlike getKeyList, parse errors are not caught here, so a malformed body
                 // surfaces as the Json.NET exception instead of RSException.
-                var updateToken = Newtonsoft.Json.JsonConvert.DeserializeObject<RSKeyUpdateToken>(response.Content);
-                return updateToken;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<RSKeyUpdateToken>(response.Content);
             }
             else
             {
@@ -121,8 +116,7 @@ namespace SolviNia.Common
                 }
                 else
                 {
-                    var exce = new RSException() { ErrorCode = response.StatusCode, ErrorMessage = response.StatusDescription == null ? response.ErrorMessage : response.StatusDescription };
-                    throw exce;
+                    throw new RSException() { ErrorCode = response.StatusCode, ErrorMessage = response.StatusDescription == null ? response.ErrorMessage : response.StatusDescription };
                 }
                 RSException ex = new RSException();
                 ex.ErrorCode = response.StatusCode;
@@ -145,11 +139,10 @@ namespace SolviNia.Common
             client.Authenticator = new HttpBasicAuthenticator(CredentialToUse.customerCode + "/" + CredentialToUse.userName, CredentialToUse.password ?? "");
             request.AddJsonBody(coverterParam);
             
-            IRestResponse response = RestClientExtensions.Post(client, request);
+            IRestResponse response = client.Post(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var converterResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<RSXLConverterResponse>(response.Content);
-                return converterResponse;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<RSXLConverterResponse>(response.Content);
             }
             else
             {
@@ -179,11 +172,10 @@ namespace SolviNia.Common
             client.Authenticator = new HttpBasicAuthenticator(CredentialToUse.customerCode + "/" + CredentialToUse.userName, CredentialToUse.password ?? "");
 
             request.AddJsonBody(requestParam);
-            IRestResponse response = RestClientExtensions.Post(client, request);
+            IRestResponse response = client.Post(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var updateToken = Newtonsoft.Json.JsonConvert.DeserializeObject<RSEMVTokenResponse>(response.Content);
-                return updateToken;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<RSEMVTokenResponse>(response.Content);
             }
             else
             {

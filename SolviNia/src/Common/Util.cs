@@ -43,15 +43,12 @@ namespace SolviNia.Common
 
         public static byte[] GetTLV(byte[] data, string OIDNode)
         {
-            byte[] TLVout = TLV.getTagValue(data, OIDNode);
-            return TLVout;
+            return TLV.getTagValue(data, OIDNode);
         }
 
         public static string GetBase64FromFile(string path)
         {
-            byte[] rawData = File.ReadAllBytes(path);
-            string processString = Convert.ToBase64String(rawData);
-            return processString;
+            return Convert.ToBase64String(File.ReadAllBytes(path));
         }
 
         private static string Protect(string str)
@@ -60,9 +57,8 @@ namespace SolviNia.Common
             byte[] additionalEntropy = Encoding.ASCII.GetBytes(Assembly.GetExecutingAssembly().FullName);
             byte[] stringOriginalByte = Encoding.UTF8.GetBytes(str);
             // Encrypt the data using additional entropy.
-            string protectedString = Convert.ToBase64String(ProtectedData.Protect(stringOriginalByte,
+            return Convert.ToBase64String(ProtectedData.Protect(stringOriginalByte,
                     additionalEntropy, DataProtectionScope.CurrentUser));
-            return protectedString;
         }
         /// <summary>
         /// This decrypts only under the same Windows user and the same assembly full name used by
@@ -74,9 +70,8 @@ namespace SolviNia.Common
             // Get additional entropy by using the executing assembly's full name.
             byte[] additionalEntropy = Encoding.ASCII.GetBytes(Assembly.GetExecutingAssembly().FullName);
             // Decrypt the data using additional entropy.
-            string unProtectedString = Encoding.UTF8.GetString(ProtectedData.Unprotect(stringProtectedByte,
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(stringProtectedByte,
                 additionalEntropy, DataProtectionScope.CurrentUser));
-            return unProtectedString;
         }
 
         public static RSCredential RSLoginCredential
@@ -92,17 +87,14 @@ namespace SolviNia.Common
                 }
                 else
                 {
-                    cred = Unprotect(cred);
-                    var credential = JsonConvert.DeserializeObject<RSCredential>(cred);
-                    return credential;
+                    return JsonConvert.DeserializeObject<RSCredential>(Unprotect(cred));
                 }
             }
             set
             {
                 // Every assignment encrypts and saves immediately, so the stored login is replaced
                 // as soon as it is set.
-                var me = Protect(JsonConvert.SerializeObject(value));
-                Settings.Default.Credential = me;
+                Settings.Default.Credential = Protect(JsonConvert.SerializeObject(value));
                 Settings.Default.Save();
             }
         }

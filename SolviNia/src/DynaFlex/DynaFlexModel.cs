@@ -144,8 +144,7 @@ namespace SolviNia.DynaFlex
             //Populate List of DynaFlex Devices
             Task.Factory.StartNew(() =>
             {
-                var list = _deviceManager.GetDeviceList();
-                DeviceList = list;
+                DeviceList = _deviceManager.GetDeviceList();
             });
         }
 
@@ -166,8 +165,7 @@ namespace SolviNia.DynaFlex
                     if ((map & flagEnum) == flagEnum)
                     {
                         var name = TelsaLioUtils.GetDescription(flagEnum);
-                        var keyInfo = _deviceManager.GetKeySlotInfo(_deviceList[_selectedDevice], name); 
-                        keyList.Add(keyInfo);
+                        keyList.Add(_deviceManager.GetKeySlotInfo(_deviceList[_selectedDevice], name));
                     }
                 }
             }
@@ -396,8 +394,7 @@ namespace SolviNia.DynaFlex
                         fileDialog.RestoreDirectory = true;
                         if (fileDialog.ShowDialog() == true)
                         {
-                            string fileName = fileDialog.FileName;
-                            IMGFilePath = fileName;
+                            IMGFilePath = fileDialog.FileName;
                         }
                     });
                 return _BrowseIMGFile;
@@ -418,8 +415,7 @@ namespace SolviNia.DynaFlex
                         fileDialog.Filter = "bin files (*.bin)|*.bin";
                         if (fileDialog.ShowDialog() == true)
                         {
-                            string fileName = fileDialog.FileName;
-                            FWFilePath = fileName;
+                            FWFilePath = fileDialog.FileName;
                         }
                     });
                 return _BrowseFWFile;
@@ -440,8 +436,7 @@ namespace SolviNia.DynaFlex
                         fileDialog.RestoreDirectory = true;
                         if (fileDialog.ShowDialog() == true)
                         {
-                            string fileName = fileDialog.FileName;
-                            EMVFilePath = fileName;
+                            EMVFilePath = fileDialog.FileName;
                         }
                     });
                 return _BrowseEMVFile;
@@ -606,8 +601,7 @@ namespace SolviNia.DynaFlex
             var responseBytes = FENLAFEN.MTParser.getByteArrayFromHexString(response.Data.StringValue);
             var message = MessageParser.GetMessage(responseBytes);
             var mmsResponse = new MMSResponse(message);
-            var pl = mmsResponse.getPayload();
-            var responsePayload = MessageParser.GetResponsePayload(pl);
+            var responsePayload = MessageParser.GetResponsePayload(mmsResponse.getPayload());
             if (responsePayload != null)
             {
                 var oid89 = responsePayload.getParamValue("89");
@@ -632,8 +626,7 @@ namespace SolviNia.DynaFlex
                     {
                         Task.Factory.StartNew(() =>
                         {
-                            var list = _deviceManager.GetDeviceList();
-                            DeviceList = list;
+                            DeviceList = _deviceManager.GetDeviceList();
 
                             Task.Delay(100).ContinueWith(t =>
                             {
@@ -697,8 +690,7 @@ namespace SolviNia.DynaFlex
                                 DeviceOpened = o;
                                 if(!DeviceOpened)
                                 {
-                                    var list = _deviceManager.GetDeviceList();
-                                    DeviceList = list;
+                                    DeviceList = _deviceManager.GetDeviceList();
 
                                     Task.Delay(600).ContinueWith(t =>
                                     {
