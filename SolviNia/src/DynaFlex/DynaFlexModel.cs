@@ -203,8 +203,8 @@ namespace SolviNia.DynaFlex
                                 dialog.Content = "Default image change successfully, but will not take effect until device is reset, reset now?";
                                 dialog.PrimaryButtonText = "Yes";
                                 dialog.CloseButtonText= "No";
-                                var dTask = await dialog.ShowAsync();
-                                if (dTask == ContentDialogResult.Primary)
+                                var dialogResult = await dialog.ShowAsync();
+                                if (dialogResult == ContentDialogResult.Primary)
                                 {
                                     // Restart DynaFlex if user agrees
                                     _deviceManager.ResetDevice(_deviceList[_selectedDevice]);
