@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 namespace SolviNia.Device
 {
     /// <summary>
-    /// Device manager: lists the readers and runs each reader job through the reader SDK, with the
+    /// Device manager: lists the readers and runs each reader operation through the reader SDK, with the
     /// tokens of the key service where the reader needs one.
     /// </summary>
     public class RCDevice
@@ -36,7 +36,7 @@ namespace SolviNia.Device
         }
 
         /// <summary>
-        /// The outcome of a job; error holds the reason when result is false.
+        /// The outcome of an operation; error holds the reason when result is false.
         /// </summary>
         public class RCResult
         {

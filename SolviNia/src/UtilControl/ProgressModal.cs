@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace SolviNia.UtilControl
 {
     /// <summary>
-    /// The dialog of a reader job: a message, and a progress bar for ProgressType.Progress.
+    /// The dialog of a reader operation: a message, and a progress bar for ProgressType.Progress.
     /// </summary>
     public class ProgressModal : ContentDialog
     {
